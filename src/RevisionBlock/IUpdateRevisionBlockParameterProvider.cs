@@ -1,0 +1,7 @@
+namespace InventorServiceWrapper.RevisionBlock
+{
+    public interface IUpdateRevisionBlockParameterProvider
+    {
+        UpdateContext GetUpdateContext(IBlock existingData);
+    }
+}
