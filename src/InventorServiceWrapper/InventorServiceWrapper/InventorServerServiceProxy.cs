@@ -6,7 +6,7 @@ using System.Runtime.Remoting.Channels;
 
 namespace InventorServiceWrapper
 {
-    internal class InventorServerServiceProxy : IInventorService, IDisposable
+    public class InventorServerServiceProxy : IInventorService, IDisposable
     {
         private IInventorService m_inventorServerServiceObj;
         private static IpcClientChannel m_clientIpcChannel;
@@ -21,6 +21,26 @@ namespace InventorServiceWrapper
         public BlockStatus UpdateRevisionBlock(string drawingFile,
             IUpdateRevisionBlockParameterProvider provider)
         {
+            return Forward(service => service.UpdateRevisionBlock(
+                    drawingFile,
+                        provider));
+        }
+
+        public object GetInventorObject()
+        {
+            return Forward(service => service.GetInventorObject());
+        }
+
+        public bool UpdateDocument(string filePath)
+        {
+            return Forward(service => service.UpdateDocument(filePath));
+        }
+
+        /// <summary>
+        /// Initialize, call the remote service, release.
+        /// </summary>
+        private T Forward<T>(Func<IInventorService, T> call)
+        {
             try
             {
                 if (m_inventorServerServiceObj == null)
@@ -29,9 +49,7 @@ namespace InventorServiceWrapper
                     if (m_inventorServerServiceObj == null)
                         throw new Exception("Inventor is not intialized");
                 }
-                return m_inventorServerServiceObj.UpdateRevisionBlock(
-                    drawingFile,
-                        provider);
+                return call(m_inventorServerServiceObj);
             }
             finally
             {

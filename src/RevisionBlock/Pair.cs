@@ -1,0 +1,18 @@
+namespace InventorServiceWrapper.RevisionBlock
+{
+    /// <summary>
+    /// Two values kept together; either may be replaced.
+    /// </summary>
+    public class Pair<TFirst, TSecond>
+    {
+        public Pair(TFirst first, TSecond second)
+        {
+            First = first;
+            Second = second;
+        }
+
+        public TFirst First { get; set; }
+
+        public TSecond Second { get; set; }
+    }
+}
