@@ -175,7 +175,6 @@ namespace Inventor
             RevisionTable table = new RevisionTable(m_sheet, position, columnTitles.Length > 0 ? columnTitles : DefaultColumnTitles);
             Items.Add(table);
             table.RevisionTableRows.Add().IsActiveRow = true;
-            m_sheet.Status = 1;
             return table;
         }
     }
