@@ -349,7 +349,7 @@ namespace InventorServiceWrapper.RevisionBlock
 
             // Active row cannot be deleted, so we need to store it separately to decide where to move it.
             // The case of deleting inactive rows will move active row to the end as we force updating the very last row to Active.
-            List<Inventor.RevisionTableRow> activeRowList = new List<Inventor.RevisionTableRow>();
+            List<Inventor.RevisionTableRow> unusedRows = new List<Inventor.RevisionTableRow>();
             Pair<int, Inventor.RevisionTableRow> invActiveRow = null;
 
             // Also row order matters, we need to log down which row index the inventor iterate into.
@@ -380,7 +380,7 @@ namespace InventorServiceWrapper.RevisionBlock
                 // not visible - preserve the set
                 if (row.Custom)
                 {
-                    activeRowList.Add(row);
+                    unusedRows.Add(row);
                     // NOTE:(18909) Custom row could not be the intersect set - this comment is most likely not related to us
                 }
                 else
@@ -395,7 +395,7 @@ namespace InventorServiceWrapper.RevisionBlock
                         }
                         else
                         {
-                            activeRowList.Add(row);
+                            unusedRows.Add(row);
                         }
                     }
                     else
@@ -418,7 +418,7 @@ namespace InventorServiceWrapper.RevisionBlock
                 else
                 {
                     // otherwise move the row at the end.
-                    activeRowList.Add(invActiveRow.Second);
+                    unusedRows.Add(invActiveRow.Second);
                     invActiveRow = null;
                 }
             }
@@ -516,7 +516,7 @@ namespace InventorServiceWrapper.RevisionBlock
             }
 
             // delete useless rows
-            foreach (Inventor.RevisionTableRow row in activeRowList)
+            foreach (Inventor.RevisionTableRow row in unusedRows)
             {
                 if (row.Visible)
                 {
@@ -535,13 +535,13 @@ namespace InventorServiceWrapper.RevisionBlock
             // (2, new) <-- checking this is required
             bool repositioningNeeded = false;
             // visible
-            int lastRowNumber1 = 0;
+            int lastRowIndex = 0;
             for (int vInvNewRowMappingIndex = headerOffsetAtVault; vInvNewRowMappingIndex < vNewRowMappingCount; vInvNewRowMappingIndex++)
             {
                 int invEditingRowIndex = dataSet[vInvNewRowMappingIndex].Second.First;
-                if (invEditingRowIndex >= lastRowNumber1)
+                if (invEditingRowIndex >= lastRowIndex)
                 {
-                    lastRowNumber1 = invEditingRowIndex;
+                    lastRowIndex = invEditingRowIndex;
                 }
                 else
                 {
