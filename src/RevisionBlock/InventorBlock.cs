@@ -463,7 +463,7 @@ namespace InventorServiceWrapper.RevisionBlock
                         Inventor.RevisionTableRow iRow = AppendRowInternal(mappingResult.First);
                         rowCount++;
                         changed = true;
-                        mappingResult.Second = new Pair<int, Inventor.RevisionTableRow>(1 + rowCount - 1, iRow);
+                        mappingResult.Second = new Pair<int, Inventor.RevisionTableRow>(rowCount, iRow);
                     }
                 }
                 else
@@ -553,7 +553,7 @@ namespace InventorServiceWrapper.RevisionBlock
             // move the visible rows to the end, in their expected order
             if (repositioningNeeded)
             {
-                int newPos = 1 + (m_rows.Count - 1);
+                int newPos = m_rows.Count;
                 for (int vInvNewRowMappingIndex = headerOffsetAtVault; vInvNewRowMappingIndex < vNewRowMappingCount; vInvNewRowMappingIndex++)
                 {
                     dataSet[vInvNewRowMappingIndex].Second.Second.Reposition(newPos, false);
