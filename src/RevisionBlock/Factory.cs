@@ -3,7 +3,7 @@ namespace InventorServiceWrapper.RevisionBlock
     public abstract class Factory
     {
         /// <summary>
-        /// Returns an instance of IBaseBlockMgr for Inventor.
+        /// Returns an instance of IBlockMgr for Inventor.
         /// </summary>
         public static IBlockMgr GetManager(object drawingDoc, bool activeSheetOnly)
         {
