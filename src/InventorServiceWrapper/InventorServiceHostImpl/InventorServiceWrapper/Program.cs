@@ -9,7 +9,7 @@ namespace InventorServiceWrapper
     {
         static void Main(string[] args)
         {
-            IChannel existChannel = ChannelServices.GetChannel("Auotdesk.Vault");
+            IChannel existChannel = ChannelServices.GetChannel("Autodesk.Vault");
             if (existChannel != null)
                 ChannelServices.UnregisterChannel(existChannel);
             foreach (IChannel channel in ChannelServices.RegisteredChannels)
